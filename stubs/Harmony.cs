@@ -1,0 +1,7 @@
+// Stands in for UnpatchSelf(), which the mod loader's Harmony build has and Lib.Harmony 2.4.3 lacks.
+namespace HarmonyLib;
+
+public static class HarmonyExtensions
+{
+    public static void UnpatchSelf(this Harmony harmony) => harmony.UnpatchAll(harmony.Id);
+}
