@@ -77,8 +77,8 @@ public class InventoryGui
     public static bool m_useKeyDown;
     private Container m_currentContainer;
     private readonly Animator m_animator = new();
-    private readonly float m_containerHoldPlaceStackDelay = 0.5f;
-    private readonly float m_containerHoldExitDelay = 0.5f;
+    private float m_containerHoldPlaceStackDelay = 0.5f;
+    private float m_containerHoldExitDelay = 0.5f;
 
     public void Show(Container container)
     {
