@@ -113,6 +113,7 @@ public class InventoryGui
     // Holding the use key at an open container waits to place a stack into it.
     private bool WaitForStack() => m_currentContainer != null;
 
+    // The game updates the open container here; the plug-in's hold runs after it.
     private void UpdateContainer(Player player)
     {
     }
