@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace QuickRepair;
 
-[BepInPlugin("local.quickrepair", "Quick Repair", "1.0.1")]
+[BepInPlugin(PluginId, "Quick Repair", "1.0.1")]
 public sealed class Plugin : BaseUnityPlugin
 {
     public const string PluginId = "local.quickrepair";
