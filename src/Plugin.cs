@@ -133,7 +133,7 @@ public sealed class Plugin : BaseUnityPlugin
                 return;
             }
 
-            holdTime += UnityEngine.Time.deltaTime;
+            holdTime += Time.deltaTime;
             if (!repaired && holdTime > ___m_containerHoldPlaceStackDelay)
             {
                 // Set before the usability check so a failed check or a repair runs only once per
