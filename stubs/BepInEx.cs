@@ -50,7 +50,7 @@ namespace BepInEx.Configuration
                     return new() { Value = (T)Convert.ChangeType(value.Trim(), typeof(T)) };
             }
 
-            var header = lines.IndexOf($"[{section}]");
+            var header = lines.FindIndex(line => line.StartsWith('[') && line.Trim('[', ']', ' ') == section);
             if (header < 0)
             {
                 lines.Add($"[{section}]");
